@@ -1,0 +1,6 @@
+namespace GalvoZa.PccPlus.Core {
+    public class MsPublisherMailMerge : PccPlusMailMerge {
+
+        public MsPublisherMailMerge() { }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+
+namespace GalvoZa.PccPlus.Core {
+    [Flags]
+    public enum PRINTER_STATUS {
+        PAUSED = 0x00000001,
+        ERROR = 0x00000002,
+        PENDING_DELETION = 0x00000004,
+        PAPER_JAM = 0x00000008,
+        PAPER_OUT = 0x00000010,
+        MANUAL_FEED = 0x00000020,
+        PAPER_PROBLEM = 0x00000040,
+        OFFLINE = 0x00000080,
+        IO_ACTIVE = 0x00000100,
+        BUSY = 0x00000200,
+        PRINTING = 0x00000400,
+        OUTPUT_BIN_FULL = 0x00000800,
+        NOT_AVAILABLE = 0x00001000,
+        WAITING = 0x00002000,
+        PROCESSING = 0x00004000,
+        INITIALIZING = 0x00008000,
+        WARMING_UP = 0x00010000,
+        TONER_LOW = 0x00020000,
+        NO_TONER = 0x00040000,
+        PAGE_PUNT = 0x00080000,
+        USER_INTERVENTION = 0x00100000,
+        OUT_OF_MEMORY = 0x00200000,
+        DOOR_OPEN = 0x00400000,
+        SERVER_UNKNOWN = 0x00800000,
+        POWER_SAVE = 0x01000000
+    }
+}

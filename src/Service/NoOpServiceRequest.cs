@@ -1,0 +1,18 @@
+using GalvoZa.PccPlus.Core;
+using log4net;
+using Win32Wrapper;
+
+namespace GalvoZa.PccPlus.Service
+{
+	public class NoOpServiceRequest : ServiceRequest	
+	{
+		public NoOpServiceRequest(PccPlusInstallation anInstallation)
+			: base(anInstallation)
+		{ }
+
+		public override int Process( PccPlusConnection aConnection)
+		{
+         return 0;
+      }
+	}
+}
