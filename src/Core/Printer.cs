@@ -253,7 +253,7 @@ namespace GalvoZa.PccPlus.Core
 
 			// Entries are read at a fixed stride of the managed struct size. Their strings point
 			// into the same buffer, so they must be copied before it is freed.
-			int address = structPointer.ToInt32();
+			long address = structPointer.ToInt64();
 			for(int structCopied = 0; structCopied < currJobCount; structCopied ++)
 			{
 				printerJobs[structCopied] = (PRINT_JOB_INFO)Marshal.PtrToStructure(new IntPtr(address), typeof(PRINT_JOB_INFO));

@@ -33,7 +33,7 @@ namespace GalvoZa.PccPlus.Extensions
 		
 		public void CleanBmpFile(string aString)
       	{
-         	string fileName = imagePath + @"\" + aString;
+         	string fileName = Path.Combine(imagePath, aString);
      		
          	if (System.IO.File.Exists(fileName))
          	{
@@ -98,9 +98,9 @@ namespace GalvoZa.PccPlus.Extensions
 				}
 				
 				
-				Image graphWHFTAvg = LoadGifImage(imagePath + "\\" + graphFileFOCBMI);
+				Image graphWHFTAvg = LoadGifImage(Path.Combine(imagePath, graphFileFOCBMI));
 				Graphics gWHFTAvg = System.Drawing.Graphics.FromImage(graphWHFTAvg);
-				Image graphTemplateWHFTAvg = LoadGifImage(imagePath + "\\" + graphFileWTHT);
+				Image graphTemplateWHFTAvg = LoadGifImage(Path.Combine(imagePath, graphFileWTHT));
 				Graphics tWHFTAvg = System.Drawing.Graphics.FromImage(graphTemplateWHFTAvg);
 				
 				// create field
@@ -173,17 +173,17 @@ namespace GalvoZa.PccPlus.Extensions
 				}
 				catch (Exception exc)
 				{
-					graphWHFTAvg = LoadGifImage(imagePath + "\\" + graphFileFOCBMI);
+					graphWHFTAvg = LoadGifImage(Path.Combine(imagePath, graphFileFOCBMI));
 					gWHFTAvg = Graphics.FromImage(graphWHFTAvg);
-					graphTemplateWHFTAvg = LoadGifImage(imagePath + "\\" + graphFileWTHT);
+					graphTemplateWHFTAvg = LoadGifImage(Path.Combine(imagePath, graphFileWTHT));
 					tWHFTAvg = Graphics.FromImage(graphTemplateWHFTAvg);
 
 					Template().Installation().Log().Debug("Unable to generate graphs, defaulting to blank graphs", exc);
 				}
 				// end writing data points
 
-				graphWHFTAvg.Save(imagePath + "\\FOCnBMI.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
-				graphTemplateWHFTAvg.Save(imagePath + "\\WHGraph.bmp");			
+				graphWHFTAvg.Save(Path.Combine(imagePath, "FOCnBMI.bmp"), System.Drawing.Imaging.ImageFormat.Bmp);
+				graphTemplateWHFTAvg.Save(Path.Combine(imagePath, "WHGraph.bmp"));			
 
 			}
 			else
@@ -204,10 +204,10 @@ namespace GalvoZa.PccPlus.Extensions
 					graphFileFOCBMI = noClinicalGraph;
 				}
 				
-				Image graphBMI = LoadGifImage(imagePath + "\\" + graphFileFOCBMI);
+				Image graphBMI = LoadGifImage(Path.Combine(imagePath, graphFileFOCBMI));
 				Graphics gBMI = Graphics.FromImage(graphBMI);
 			
-				Image graphWH = LoadGifImage(imagePath + "\\" + graphFileWTHT);
+				Image graphWH = LoadGifImage(Path.Combine(imagePath, graphFileWTHT));
 				Graphics gWH = System.Drawing.Graphics.FromImage(graphWH);
 				
 				// create field
@@ -281,20 +281,20 @@ namespace GalvoZa.PccPlus.Extensions
 					if (ageInMonths < 24)
 					{
 						graphBMI.Dispose();
-						graphBMI = LoadGifImage(imagePath + "\\" + noClinicalGraph);
+						graphBMI = LoadGifImage(Path.Combine(imagePath, noClinicalGraph));
 					}
 				}
 				catch (Exception exc)
 				{
-					graphBMI = LoadGifImage(imagePath + "\\" + graphFileFOCBMI);
+					graphBMI = LoadGifImage(Path.Combine(imagePath, graphFileFOCBMI));
 					gBMI = Graphics.FromImage(graphBMI);
-					graphWH = LoadGifImage(imagePath + "\\" + graphFileWTHT);
+					graphWH = LoadGifImage(Path.Combine(imagePath, graphFileWTHT));
 					gWH = Graphics.FromImage(graphWH);
 					Template().Installation().Log().Debug("Unable to generate graphs, defaulting to blank graphs", exc);
 				}
 
-				graphWH.Save(imagePath + "\\WHGraph.bmp");
-				graphBMI.Save(imagePath + "\\FOCnBMI.bmp");
+				graphWH.Save(Path.Combine(imagePath, "WHGraph.bmp"));
+				graphBMI.Save(Path.Combine(imagePath, "FOCnBMI.bmp"));
 			
 			}
 			
@@ -303,6 +303,7 @@ namespace GalvoZa.PccPlus.Extensions
 		public void FormSetup( PccPlusTemplate aTemplate)
 		{
 			Template(aTemplate);
+			imagePath = Path.Combine(aTemplate.Installation().ApplicationPath(), "data");
 		}
 
 		public bool RequiresMerge()

@@ -3,7 +3,6 @@ using System.IO;
 using System.Text;
 using GalvoZa.PccPlus.Core;
 using log4net;
-using Win32Wrapper;
 
 namespace GalvoZa.PccPlus.Service
 {
@@ -78,7 +77,7 @@ namespace GalvoZa.PccPlus.Service
 				plugIn.PrintSetup();
 				if (plugIn.RequiresPrint())
 				{
-					docMerge.Print(null);
+					docMerge.Print((Printer) null);
 					plugIn.PrintTearDown();
 				}
 				plugIn.FormTearDown();

@@ -1,6 +1,5 @@
 using GalvoZa.PccPlus.Core;
 using log4net;
-using Win32Wrapper;
 
 namespace GalvoZa.PccPlus.Service
 {

@@ -12,5 +12,6 @@ namespace GalvoZa.PccPlus.Service
 			public static string START_MSG = "START";
 			public static string STOP_MSG = "STOP";
 			public static string ABOUT = "ABOUT";
+			public static string FIELD_DELIMITER = "^";
 	}
 }
