@@ -41,9 +41,9 @@ namespace GalvoZa.PccPlus.Tests
 		}
 
 		[Theory]
-		[InlineData("Jane\\12\\x\\Female\\Y\\x~12~~x~~x~45", 134, 159)]
-		[InlineData("Joe\\60\\x\\Male\\\\x~60~~x~~x~16", 74, 305)]
-		public void AFormWithB1DrawsTheGrowthChartsInTheDataFolder(string aB1, int aPointX, int aPointY)
+		[InlineData("Jane\\12\\x\\Female\\Y\\x~12~~x~~x~45", 134, 159, true)]
+		[InlineData("Joe\\60\\x\\Male\\\\x~60~~x~~x~16", 74, 305, false)]
+		public void AFormWithB1DrawsTheGrowthChartsInTheDataFolder(string aB1, int aPointX, int aPointY, bool aCornerIsBlank)
 		{
 			foreach (string chart in Directory.GetFiles(Path.Combine(Path.GetDirectoryName(typeof(PccPlusInstallation).Assembly.Location), "data"), "*.gif"))
 			{
@@ -55,7 +55,9 @@ namespace GalvoZa.PccPlus.Tests
 			m_service.Start();
 
 			Assert.Equal("1\r\n0\r\n", m_service.SendForm("TEMPLATE", "growth", "GROUP", "1", "PRINTER", "100", "NAME", "Jo", "b1", aB1));
-			Assert.False(DrawnBounds(Path.Combine(m_service.Folder, "data", "WHGraph.bmp")).IsEmpty);
+			Rectangle text = DrawnBounds(Path.Combine(m_service.Folder, "data", "WHGraph.bmp"));
+			Assert.False(text.IsEmpty);
+			Assert.Equal(aCornerIsBlank, !text.IntersectsWith(new Rectangle(0, 0, 41, 41)));
 			Rectangle point = DrawnBounds(Path.Combine(m_service.Folder, "data", "FOCnBMI.bmp"));
 			Assert.False(point.IsEmpty);
 			Assert.True(new Rectangle(aPointX - 5, aPointY - 5, 11, 11).Contains(point));

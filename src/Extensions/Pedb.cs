@@ -320,6 +320,7 @@ namespace GalvoZa.PccPlus.Extensions
 			Image toReturn = new Bitmap(image.Width,
 				image.Height,
 				System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+			((Bitmap) toReturn).SetResolution(image.HorizontalResolution, image.VerticalResolution);
 
 			Graphics g = System.Drawing.Graphics.FromImage(toReturn);
 			g.DrawImage(image,0,0);
