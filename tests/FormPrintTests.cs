@@ -87,6 +87,7 @@ namespace GalvoZa.PccPlus.Tests
 			Assert.Equal("-7\r\n", m_service.Send("START^0", ""));
 			Assert.Equal("-7\r\n", m_service.Send("START^ten", ""));
 			Assert.Equal("1\r\n-7\r\n", m_service.Send("START^15", "TEMPLATE\x1E" + "form^oops"));
+			Assert.Equal("1\r\n-7\r\n", m_service.Send("START^4", "oops"));
 		}
 
 		[Fact]

@@ -41,8 +41,8 @@ namespace GalvoZa.PccPlus.Tests
 		}
 
 		[Theory]
-		[InlineData("Jane\\12\\x\\Female\\Y\\x~12~~x~~x~45", 134, 159, true)]
-		[InlineData("Joe\\60\\x\\Male\\\\x~60~~x~~x~16", 74, 305, false)]
+		[InlineData("Jane\\12\\x\\Female\\Y\\x~3~~x~6~x|x~12~~x~~x~45", 134, 159, true)]
+		[InlineData("Joe\\60\\x\\Male\\\\x~30~~x~12~x|x~60~~x~~x~16", 74, 305, false)]
 		public void AFormWithB1DrawsTheGrowthChartsInTheDataFolder(string aB1, int aPointX, int aPointY, bool aCornerIsBlank)
 		{
 			foreach (string chart in Directory.GetFiles(Path.Combine(Path.GetDirectoryName(typeof(PccPlusInstallation).Assembly.Location), "data"), "*.gif"))

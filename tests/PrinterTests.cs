@@ -35,6 +35,9 @@ namespace GalvoZa.PccPlus.Tests
 			Assert.Equal(new object[] { a, c, b }, group.Printers().ToArray());
 			group.DecreasePriority(a);
 			Assert.Equal(new object[] { c, a, b }, group.Printers().ToArray());
+			group.DecreasePriority(b);
+			group.IncreasePriority(c);
+			Assert.Equal(new object[] { c, a, b }, group.Printers().ToArray());
 
 			Assert.Equal(c, group.GetAvailablePrinter(null));
 			Assert.Equal(b, group.GetAvailablePrinter(a));

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -43,6 +44,7 @@ namespace GalvoZa.PccPlus.Tests
 			Process process = Start();
 			PingService ping = new PingService();
 			ping.Port = m_service.Installation.ServicePort();
+			ping.HostEntry.AddressList = new IPAddress[] { IPAddress.IPv6Loopback, IPAddress.Loopback };
 			try
 			{
 				Assert.True(ping.Ping());

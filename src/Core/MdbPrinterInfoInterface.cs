@@ -41,16 +41,21 @@ namespace GalvoZa.PccPlus.Core
 			DataTable printerGroupsTable = new DataTable();
 			DataTable printersTable = new DataTable();
 			
-			aDataAdapter.SelectCommand = new OdbcCommand("SELECT * FROM ILC_PrinterGroups", aConnection);
-			aDataAdapter.Fill(printerGroupsTable);
+			try
+			{
+				aDataAdapter.SelectCommand = new OdbcCommand("SELECT * FROM ILC_PrinterGroups", aConnection);
+				aDataAdapter.Fill(printerGroupsTable);
 			
-			// Sorting by Priority here keeps each group's printers in priority order, since Select
-			// over the table preserves row order.
-			aDataAdapter.SelectCommand = new OdbcCommand("SELECT * FROM ILC_Printers ORDER BY Priority", aConnection);
-			aDataAdapter.Fill(printersTable);
-
-			// Both tables are filled before closing, so the rest works purely in memory.
-			aConnection.Close();
+				// Sorting by Priority here keeps each group's printers in priority order, since Select
+				// over the table preserves row order.
+				aDataAdapter.SelectCommand = new OdbcCommand("SELECT * FROM ILC_Printers ORDER BY Priority", aConnection);
+				aDataAdapter.Fill(printersTable);
+			}
+			finally
+			{
+				// Both tables are filled before closing, so the rest works purely in memory.
+				aConnection.Close();
+			}
 
 			ArrayList printerGroups = new ArrayList();
 			PrinterGroup aGroup;

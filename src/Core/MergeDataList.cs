@@ -58,7 +58,7 @@ namespace GalvoZa.PccPlus.Core
 			
 			StreamWriter sw = new StreamWriter(file,false,System.Text.Encoding.Default);
 						
-			WriteKeys( sw );
+			WriteValues( sw );
 			sw.Write("\r\n");
 			WriteDelimiterRow(sw);
 			
@@ -92,7 +92,11 @@ namespace GalvoZa.PccPlus.Core
 
 			foreach (string nextName in this.Keys)
 			{
-				table.Columns.Add(nextName);
+				// A key added twice, or in another letter case, shares one value, so it gets one column.
+				if (! table.Columns.Contains(nextName))
+				{
+					table.Columns.Add(nextName);
+				}
 			}
 
 			DataRow row = table.NewRow();

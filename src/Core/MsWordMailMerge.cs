@@ -135,6 +135,7 @@ namespace GalvoZa.PccPlus.Core
 			else
 			{
 				log.Debug("Unable to Open MS Word");
+				((Word._Application) word).Quit(ref refFalse, ref nil, ref nil);
 				throw new Exception("Problem");
 			}
 			
@@ -261,6 +262,7 @@ namespace GalvoZa.PccPlus.Core
 					if (RetryCount > aTemplate.Installation().m_comRetryMax)
 					{
 						log.Debug("Ending word automation retries.");
+						((Word._Application) word).Quit(ref refFalse, ref nil, ref nil);
 						throw cex;
 					}
 				}

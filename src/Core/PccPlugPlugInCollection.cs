@@ -52,7 +52,8 @@ namespace GalvoZa.PccPlus.Core {
 					return true;
 				}
 			}
-            return true;
+            // With no plug-in at all, the form prints as the default processor's does.
+            return m_plugins.Count == 0;
         }
 
         public bool RequiresMerge() {

@@ -22,7 +22,7 @@ namespace GalvoZa.PccPlus.Core
 		/// </summary>
 		public override bool Equals(object obj) 
 		{
-			return Name().Equals((obj as Printer).Name());
+			return (obj is Printer) && Name().Equals(((Printer) obj).Name());
 		}
 		public override int GetHashCode()
 		{
@@ -282,7 +282,10 @@ namespace GalvoZa.PccPlus.Core
 			// A zero size means the printer could not be queried. The empty status has Status 0,
 			// so IsPrinterInError reports no error.
 			if (structureSize == 0) // failed to get Printer info, don't assume it's there
+			{
+				ClosePrinter(printerHandle);
 				return new PRINTER_STATUS_INFO();
+			}
 
 			IntPtr structPointer = Marshal.AllocHGlobal(structureSize);
 			// The second call fills the buffer sized by the first, and the strings are copied into

@@ -40,7 +40,7 @@ namespace GalvoZa.PccPlus.Core
 		{
 			int currIndex = m_printers.IndexOf(aPrinter);
 			m_printers.Remove(aPrinter);
-			m_printers.Insert(currIndex + 1, aPrinter);
+			m_printers.Insert(Math.Min(currIndex + 1, m_printers.Count), aPrinter);
 		}
 
 		/// <summary>
@@ -51,7 +51,7 @@ namespace GalvoZa.PccPlus.Core
 		{
 			int currIndex = m_printers.IndexOf(aPrinter);
 			m_printers.Remove(aPrinter);
-			m_printers.Insert(currIndex - 1, aPrinter);
+			m_printers.Insert(Math.Max(currIndex - 1, 0), aPrinter);
 		}
 
 		public void AddPrinter(Printer aPrinter) 

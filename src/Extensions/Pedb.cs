@@ -137,7 +137,7 @@ namespace GalvoZa.PccPlus.Extensions
 							float age = float.Parse(WHFTData[1]);
 							string height = WHFTData[2];
 							string weight = WHFTData[4];
-							string HC = WHFTData[6];
+							string HC = (WHFTData.Length > 6) ? WHFTData[6] : "";
 							
 							float xCoordinate = 44 + age * 8.95f;
 							if (height.Length > 0)
@@ -240,7 +240,7 @@ namespace GalvoZa.PccPlus.Extensions
 							float age = float.Parse(graphFneedsData[1]);
 							string height = graphFneedsData[2];
 							string weight = graphFneedsData[4];
-							string bmi = graphFneedsData[6];
+							string bmi = (graphFneedsData.Length > 6) ? graphFneedsData[6] : "";
 							
 							if (age > 22)
 							{

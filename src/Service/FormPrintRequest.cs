@@ -46,6 +46,7 @@ namespace GalvoZa.PccPlus.Service
 
 		public override int Process(PccPlusConnection aConnection)
 		{
+			PccPlusMailMerge docMerge = null;
 			try
 			{
 				
@@ -61,17 +62,18 @@ namespace GalvoZa.PccPlus.Service
 					return -7;
 				}
 
-				ParseRequest(printRequest);
+				if (! ParseRequest(printRequest))
+				{
+					return -7;
+				}
            	  	PccPlusTemplate pccPlusTmpl = Installation().CreateTemplate(templateName);
 				PccTemplatePlugIn plugIn = Installation().CreatePlugIn(plugInNames);
-				PccPlusMailMerge docMerge = null;
 
 				plugIn.FormSetup(pccPlusTmpl);
 				docMerge = Installation().CreateMailMerge(pccPlusTmpl.TemplateFileName());
 				docMerge.MergeData(m_mergeDataList);
 				plugIn.MergeSetup(docMerge);
 				docMerge.SetUp(pccPlusTmpl);
-				plugIn.MergeSetup(docMerge);
 				docMerge.Merge();
 				plugIn.MergeTearDown(docMerge);
 				plugIn.PrintSetup();
@@ -81,7 +83,6 @@ namespace GalvoZa.PccPlus.Service
 					plugIn.PrintTearDown();
 				}
 				plugIn.FormTearDown();
-				docMerge.TearDown();
 
 				return 0;
 			}
@@ -93,13 +94,20 @@ namespace GalvoZa.PccPlus.Service
 			{
 				throw new PccPlusPrintServiceException(exc.Message, -9);
 			}
+			finally
+			{
+				if (docMerge != null)
+				{
+					docMerge.TearDown();
+				}
+			}
 		}
 
 		protected virtual bool ParseRequest(string aString)
 		{
 			requestPeices = RpmsString.CarrotPeices(aString);
 			
-			if (requestPeices.Length < 2)
+			if (requestPeices.Length < 4)
 			{
                 return false;
 			}
@@ -110,6 +118,11 @@ namespace GalvoZa.PccPlus.Service
 			printerGroupInfo = RpmsString.PercentPeices(requestPeices[3]);
 			visitInfo = RpmsString.SemiColonPeices(requestPeices[3]);
 			MergeData(requestPeices);
+			// The header file's first line names the pieces, as in a header-file request.
+			m_template = Installation().CreateTemplate(templateName);
+			m_template.HeaderName(m_headerFile);
+			m_mergeDataList = new MergeDataList();
+			m_mergeDataList.AddAll(RpmsString.CarrotPeices(File.ReadAllLines(m_template.HeaderPath())[0]), requestPeices);
             
 			return true;
 		}

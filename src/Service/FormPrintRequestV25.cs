@@ -21,7 +21,9 @@ namespace GalvoZa.PccPlus.Service {
 				string requestString = aConnection.ReadRequest(m_mergeDataLength);
 				if (requestString.Length == 0) {
 					return -7;
-				} ParseRequest(requestString);
+				} if (! ParseRequest(requestString)) {
+					return -7;
+				}
 				plugInNames = new String[0];	
 				AddPedbPlugSpecificationInIfRequired();
 				log.Debug("Creating Plugins"); 

@@ -75,7 +75,11 @@ namespace GalvoZa.PccPlus.Service {
             m_panicCount += 1;
             if (m_panicCount > 50) {
                 operational = false;
-                m_activeConnection.WriteResponseCode((int) PccPlusResponseCodes.GeneralError);
+                try {
+                    m_activeConnection.WriteResponseCode((int) PccPlusResponseCodes.GeneralError);
+                } catch (Exception ex) {
+                    log.Debug("No connection to answer the general error on", ex);
+                }
             } 
         }
 

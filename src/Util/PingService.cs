@@ -16,8 +16,8 @@ namespace GalvoZa.PccPlus.Util
 
 		private int _port = 5143;
 		/// <summary>
-		/// Resolved once when the object is built; Ping only ever connects to the first address in
-		/// this list.
+		/// Resolved once when the object is built; Ping connects to the first IPv4 address in this
+		/// list, as the service listens on IPv4.
 		/// </summary>
 		private IPHostEntry _hostEntry = Dns.GetHostEntry("localhost");
 		private string _testCommand = "ABOUT";
@@ -56,7 +56,7 @@ namespace GalvoZa.PccPlus.Util
 			{
 				int aPort = Port;
 				IPHostEntry hostEntry = HostEntry;
-				IPEndPoint anEndPoint = new IPEndPoint(hostEntry.AddressList[0], aPort);
+				IPEndPoint anEndPoint = new IPEndPoint(Array.Find(hostEntry.AddressList, anAddress => anAddress.AddressFamily == AddressFamily.InterNetwork), aPort);
 
 				// One-second limits keep a hung service from blocking the caller; a timeout throws
 				// and is reported as not alive.
