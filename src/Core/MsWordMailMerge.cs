@@ -157,7 +157,7 @@ namespace GalvoZa.PccPlus.Core
 			}
 			catch (Exception ex)
 			{
-				throw new PccPlusPrintServiceException(ex.Message, -1);
+				throw new PccPlusPrintServiceException(ex.Message, (int) PccPlusResponseCodes.GeneralError);
 			}
 
 			object filename = Template().TemplatePath();

@@ -57,7 +57,7 @@ namespace GalvoZa.PccPlus.Extensions
 			{
       			CleanBmpFile("FOCnBMI.bmp");
 	         	CleanBmpFile("WHGraph.bmp");
-				throw new PccPlusPrintServiceException(exc.ToString(), -13);
+				throw new PccPlusPrintServiceException(exc.ToString(), (int) PccPlusResponseCodes.PlugInError);
 			}
 		}
 	 	

@@ -52,19 +52,19 @@ namespace GalvoZa.PccPlus.Service
 				
 				if(m_mergeDataLength <= 0)
 				{
-					return -7;
+					return (int) PccPlusResponseCodes.DataStartError;
 				}
 
 				string printRequest = aConnection.ReadRequest(m_mergeDataLength);
 
 				if(printRequest.Length == 0)
 				{
-					return -7;
+					return (int) PccPlusResponseCodes.DataStartError;
 				}
 
 				if (! ParseRequest(printRequest))
 				{
-					return -7;
+					return (int) PccPlusResponseCodes.DataStartError;
 				}
            	  	PccPlusTemplate pccPlusTmpl = Installation().CreateTemplate(templateName);
 				PccTemplatePlugIn plugIn = Installation().CreatePlugIn(plugInNames);
@@ -84,11 +84,11 @@ namespace GalvoZa.PccPlus.Service
 				}
 				plugIn.FormTearDown();
 
-				return 0;
+				return (int) PccPlusResponseCodes.Success;
 			}
 			catch (System.Runtime.InteropServices.COMException exc)
 			{
-				throw new PccPlusPrintServiceException(exc.Message, -12);
+				throw new PccPlusPrintServiceException(exc.Message, (int) PccPlusResponseCodes.ExternalPrintProgramError);
 			}
 			catch (Exception exc)
 			{

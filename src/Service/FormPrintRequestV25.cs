@@ -16,13 +16,13 @@ namespace GalvoZa.PccPlus.Service {
 			PccTemplatePlugIn processor = null;
 			PccPlusMailMerge mailMerge = null;
 			if (m_mergeDataLength <= 0) {
-				return -7;
+				return (int) PccPlusResponseCodes.DataStartError;
 			} try {
 				string requestString = aConnection.ReadRequest(m_mergeDataLength);
 				if (requestString.Length == 0) {
-					return -7;
+					return (int) PccPlusResponseCodes.DataStartError;
 				} if (! ParseRequest(requestString)) {
-					return -7;
+					return (int) PccPlusResponseCodes.DataStartError;
 				}
 				plugInNames = new String[0];	
 				AddPedbPlugSpecificationInIfRequired();
@@ -58,10 +58,10 @@ namespace GalvoZa.PccPlus.Service {
 				processor.MergeTearDown(mailMerge);
 				log.Debug("Processor FormTearDown");
 				processor.FormTearDown();
-				return 0;
+				return (int) PccPlusResponseCodes.Success;
 			} catch (System.Runtime.InteropServices.COMException comException) {
 			    log.Debug("Failed to process due to COM problem.", comException);
-				throw new PccPlusPrintServiceException(comException.Message, -12);
+				throw new PccPlusPrintServiceException(comException.Message, (int) PccPlusResponseCodes.ExternalPrintProgramError);
 			} catch (PccPlusPrintServiceException e) {
 				throw new PccPlusPrintServiceException(e.Message, e.ErrorCode());
 			} catch (System.Reflection.ReflectionTypeLoadException e) {
@@ -72,7 +72,7 @@ namespace GalvoZa.PccPlus.Service {
 					buffer.Append(loaderException);
 					buffer.Append("\n\n");
 				} log.Debug("Failed to load assembly :" + buffer.ToString());
-				throw new PccPlusPrintServiceException(e.Message, -1);
+				throw new PccPlusPrintServiceException(e.Message, (int) PccPlusResponseCodes.GeneralError);
 			} catch (Exception e) {
 				StringBuilder buffer = new StringBuilder();
 				buffer.Append(e);
@@ -82,7 +82,7 @@ namespace GalvoZa.PccPlus.Service {
 					buffer.Append(inner);
 					buffer.Append("\n\n");
 				} log.Debug("Failed to process:" + buffer.ToString());
-				throw new PccPlusPrintServiceException(e.Message, -1);
+				throw new PccPlusPrintServiceException(e.Message, (int) PccPlusResponseCodes.GeneralError);
 			} finally {
 				if (mailMerge != null) {
 					mailMerge.TearDown();
@@ -133,7 +133,7 @@ namespace GalvoZa.PccPlus.Service {
 				foreach (String keyValuePair in keyValuePairs) {
 					String[] pair = keyValuePair.Split(charSeperator);
 					if (pair.Length != 2) {
-						throw new PccPlusPrintServiceException("Two many keyValue peices", -7);
+						throw new PccPlusPrintServiceException("Two many keyValue peices", (int) PccPlusResponseCodes.DataStartError);
 					} m_mergeDataList.Add(pair[0].Trim(), pair[1].Trim());
 				}
 			} 

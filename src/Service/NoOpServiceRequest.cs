@@ -11,7 +11,7 @@ namespace GalvoZa.PccPlus.Service
 
 		public override int Process( PccPlusConnection aConnection)
 		{
-         return 0;
+         return (int) PccPlusResponseCodes.Success;
       }
 	}
 }

@@ -18,12 +18,12 @@ namespace GalvoZa.PccPlus.Service
 			{
 				String aPingString = GenerateResponseString();
 				aConnection.SendResponse( aPingString );
-				return 0;
+				return (int) PccPlusResponseCodes.Success;
 
 			} 
 			catch (Exception e) 
 			{
-				throw new PccPlusPrintServiceException( e.Message, -1 );
+				throw new PccPlusPrintServiceException( e.Message, (int) PccPlusResponseCodes.GeneralError );
 			}
 		}
 

@@ -23,7 +23,7 @@ namespace GalvoZa.PccPlus.Service
 		public void OpenOn(PccPlusConnection aConnection) 
 		{
 			m_connection = aConnection;
-			int exitCode = -1;
+			int exitCode = (int) PccPlusResponseCodes.GeneralError;
 
 			// Every path ends in exactly one response code written back: 0 or the request's own
 			// code on success, the exception's code, or -1 for anything unexpected.
@@ -39,7 +39,7 @@ namespace GalvoZa.PccPlus.Service
 			catch (Exception e) 
 			{
 				log.Debug("Trying to starting new session", e);
-				exitCode = -1;
+				exitCode = (int) PccPlusResponseCodes.GeneralError;
 			}
 
 			// Written outside the try, so an exception raised here goes to the caller.

@@ -20,16 +20,16 @@ namespace GalvoZa.PccPlus.Service
 				ArrayList defGroups = Installation().PrinterGroups();
 
 				if (defGroups.Count == 0)
-					return -9;
+					return (int) PccPlusResponseCodes.NoPrinterGroups;
 
 				String responseString = GenerateResponseString( defGroups );
 				aConnection.SendResponse( responseString );
-				return 0;
+				return (int) PccPlusResponseCodes.Success;
 			} 
 			catch (Exception e) 
 			{
 				// Failures also map to -9, so the client sees the same code as for no groups.
-				throw new PccPlusPrintServiceException( e.Message, -9 );
+				throw new PccPlusPrintServiceException( e.Message, (int) PccPlusResponseCodes.NoPrinterGroups );
 			}
 		}
 
