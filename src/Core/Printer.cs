@@ -188,7 +188,11 @@ namespace GalvoZa.PccPlus.Core
 			// see if the printer is accessible
 			PRINTER_STATUS_INFO printerStatus = ActiveStatus();
 			// Bit mask tested against the level-2 Status field; any set bit counts as an error.
-			int printerErrorCode = 0xFC18DA;
+			int printerErrorCode = (int) (PRINTER_STATUS.ERROR | PRINTER_STATUS.PAPER_JAM | PRINTER_STATUS.PAPER_OUT
+				| PRINTER_STATUS.PAPER_PROBLEM | PRINTER_STATUS.OFFLINE | PRINTER_STATUS.OUTPUT_BIN_FULL
+				| PRINTER_STATUS.NOT_AVAILABLE | PRINTER_STATUS.NO_TONER | PRINTER_STATUS.PAGE_PUNT
+				| PRINTER_STATUS.USER_INTERVENTION | PRINTER_STATUS.OUT_OF_MEMORY | PRINTER_STATUS.DOOR_OPEN
+				| PRINTER_STATUS.SERVER_UNKNOWN);
 			
 			return ((printerStatus.Status & printerErrorCode) != 0);
 		}
@@ -203,7 +207,8 @@ namespace GalvoZa.PccPlus.Core
 			if (printerJobs.Length == 0) 
 				return false;
 
-			return ((printerJobs[0].Status & 0x663) != 0);
+			return ((printerJobs[0].Status & (int) (JOB_STATUS.PAUSED | JOB_STATUS.ERROR | JOB_STATUS.OFFLINE
+				| JOB_STATUS.PAPEROUT | JOB_STATUS.BLOCKED_DEVQ | JOB_STATUS.USER_INTERVENTION)) != 0);
 		}
 
 
