@@ -98,10 +98,10 @@ namespace GalvoZa.PccPlus.Extensions
 				}
 				
 				
-				Image graphWHFTAvg = LoadGifImage(Path.Combine(imagePath, graphFileFOCBMI));
-				Graphics gWHFTAvg = System.Drawing.Graphics.FromImage(graphWHFTAvg);
-				Image graphTemplateWHFTAvg = LoadGifImage(Path.Combine(imagePath, graphFileWTHT));
-				Graphics tWHFTAvg = System.Drawing.Graphics.FromImage(graphTemplateWHFTAvg);
+				Image graphFOC = LoadGifImage(Path.Combine(imagePath, graphFileFOCBMI));
+				Graphics gFOC = System.Drawing.Graphics.FromImage(graphFOC);
+				Image graphWH = LoadGifImage(Path.Combine(imagePath, graphFileWTHT));
+				Graphics gWH = System.Drawing.Graphics.FromImage(graphWH);
 				
 				// create field
 				Font font = new Font("tahoma", 10, FontStyle.Bold);
@@ -109,35 +109,35 @@ namespace GalvoZa.PccPlus.Extensions
 				Pen pen = new Pen(brush, 1);
 				
 				// write patient name on graph
-				tWHFTAvg.DrawString("Name: " + ptName,
+				gWH.DrawString("Name: " + ptName,
 					font,
 					brush,
-					ConvertHoriztontalTwipsToPixels(graphTemplateWHFTAvg,2600),ConvertVerticalTwipsToPixels(graphTemplateWHFTAvg,7500));
+					ConvertHoriztontalTwipsToPixels(graphWH,2600),ConvertVerticalTwipsToPixels(graphWH,7500));
 				// write date on graph	
-				tWHFTAvg.DrawString("Date: " + DateTime.Now.ToShortDateString(),
+				gWH.DrawString("Date: " + DateTime.Now.ToShortDateString(),
 					font,
 					brush,
-					ConvertHoriztontalTwipsToPixels(graphTemplateWHFTAvg,2800),ConvertVerticalTwipsToPixels(graphTemplateWHFTAvg,7750));
+					ConvertHoriztontalTwipsToPixels(graphWH,2800),ConvertVerticalTwipsToPixels(graphWH,7750));
 					
 				// start writing data points  
-				string[] WHFTAvgData;
+				string[] graphData;
 				
-				WHFTAvgData = RpmsString.PipePeices(rawData[5]);
+				graphData = RpmsString.PipePeices(rawData[5]);
 				
 				try
 				{
 					// for each data point
-					foreach (string dataPoint in WHFTAvgData)
+					foreach (string dataPoint in graphData)
 					{
 						// try to graph data
-						string[] WHFTData = RpmsString.TildaPeices(dataPoint);										
+						string[] pointData = RpmsString.TildaPeices(dataPoint);										
 						
-						if (WHFTData.Length >= 6)
+						if (pointData.Length >= 6)
 						{
-							float age = float.Parse(WHFTData[1]);
-							string height = WHFTData[2];
-							string weight = WHFTData[4];
-							string HC = (WHFTData.Length > 6) ? WHFTData[6] : "";
+							float age = float.Parse(pointData[1]);
+							string height = pointData[2];
+							string weight = pointData[4];
+							string HC = (pointData.Length > 6) ? pointData[6] : "";
 							
 							float xCoordinate = 44 + age * 8.95f;
 							if (height.Length > 0)
@@ -145,27 +145,27 @@ namespace GalvoZa.PccPlus.Extensions
 								float theHeight = float.Parse(height);
 								float yCoordinate = 569 - theHeight * 25.3725f;
 								pen.Width = 2;
-								DrawCircle(tWHFTAvg, pen, xCoordinate, yCoordinate, 3);
+								DrawCircle(gWH, pen, xCoordinate, yCoordinate, 3);
 							}
 							if (weight.Length > 0)
 							{
 								float theWeight = float.Parse(weight);
 								float yCoordinate = 544 - theWeight * 5.06f;
 								pen.Width = 2;
-								DrawCircle(tWHFTAvg, pen, xCoordinate, yCoordinate, 3);
+								DrawCircle(gWH, pen, xCoordinate, yCoordinate, 3);
 								
 								pen.Width = 1;
-								tWHFTAvg.DrawLine(pen,(float)(xCoordinate + 4),(float)(yCoordinate + 4),(float)(xCoordinate - 6),(float)(yCoordinate - 6)); 
+								gWH.DrawLine(pen,xCoordinate + 4,yCoordinate + 4,xCoordinate - 6,yCoordinate - 6); 
 							}
 							
 							//FOC,BMI but only before 18mo
 							if (hasFrontalOccipitalGraph && HC.Length > 0)	 
 							{
 								float theHC = float.Parse(HC);
-								float yCoordinateFOCBMI = 41 + age * 7.75f;
-								float xCoordinateFOCBMI = 825 - theHC * 14.79f;
+								float xCoordinateFOCBMI = 41 + age * 7.75f;
+								float yCoordinateFOCBMI = 825 - theHC * 14.79f;
 								pen.Brush = Brushes.Black;
-								DrawCircle(gWHFTAvg, pen, yCoordinateFOCBMI, xCoordinateFOCBMI, 3);
+								DrawCircle(gFOC, pen, xCoordinateFOCBMI, yCoordinateFOCBMI, 3);
 							}
 							
 						}
@@ -173,17 +173,17 @@ namespace GalvoZa.PccPlus.Extensions
 				}
 				catch (Exception exc)
 				{
-					graphWHFTAvg = LoadGifImage(Path.Combine(imagePath, graphFileFOCBMI));
-					gWHFTAvg = Graphics.FromImage(graphWHFTAvg);
-					graphTemplateWHFTAvg = LoadGifImage(Path.Combine(imagePath, graphFileWTHT));
-					tWHFTAvg = Graphics.FromImage(graphTemplateWHFTAvg);
+					graphFOC = LoadGifImage(Path.Combine(imagePath, graphFileFOCBMI));
+					gFOC = Graphics.FromImage(graphFOC);
+					graphWH = LoadGifImage(Path.Combine(imagePath, graphFileWTHT));
+					gWH = Graphics.FromImage(graphWH);
 
 					Template().Installation().Log().Debug("Unable to generate graphs, defaulting to blank graphs", exc);
 				}
 				// end writing data points
 
-				graphWHFTAvg.Save(Path.Combine(imagePath, "FOCnBMI.bmp"), System.Drawing.Imaging.ImageFormat.Bmp);
-				graphTemplateWHFTAvg.Save(Path.Combine(imagePath, "WHGraph.bmp"));			
+				graphFOC.Save(Path.Combine(imagePath, "FOCnBMI.bmp"), System.Drawing.Imaging.ImageFormat.Bmp);
+				graphWH.Save(Path.Combine(imagePath, "WHGraph.bmp"));			
 
 			}
 			else
@@ -235,12 +235,12 @@ namespace GalvoZa.PccPlus.Extensions
 						if (dataPoint.Length != 0)
 						{
 							// try to graph data
-							string[] graphFneedsData = RpmsString.TildaPeices(dataPoint);										
+							string[] pointData = RpmsString.TildaPeices(dataPoint);										
 							
-							float age = float.Parse(graphFneedsData[1]);
-							string height = graphFneedsData[2];
-							string weight = graphFneedsData[4];
-							string bmi = (graphFneedsData.Length > 6) ? graphFneedsData[6] : "";
+							float age = float.Parse(pointData[1]);
+							string height = pointData[2];
+							string weight = pointData[4];
+							string bmi = (pointData.Length > 6) ? pointData[6] : "";
 							
 							if (age > 22)
 							{
@@ -262,7 +262,7 @@ namespace GalvoZa.PccPlus.Extensions
 									DrawCircle(gWH, pen, xCoordinate, yCoordinate, 3);
 									
 									pen.Width = 1;
-									gWH.DrawLine(pen,(float)(xCoordinate + 4),(float)(yCoordinate + 4),(float)(xCoordinate - 6),(float)(yCoordinate - 6));
+									gWH.DrawLine(pen,xCoordinate + 4,yCoordinate + 4,xCoordinate - 6,yCoordinate - 6);
 								}
 							}
 							// always graph the BMI
