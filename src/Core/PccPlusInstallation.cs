@@ -122,9 +122,9 @@ namespace GalvoZa.PccPlus.Core
 				settings.XmlResolver = null;
 				// On any read or parse failure this returns null, so callers must check the
 				// result.
-				PccPlusInstallation cds = (PccPlusInstallation) serializer.Deserialize(XmlReader.Create(reader, settings));
-				cds.StoragePath(XMLFilePathName);
-				return cds;
+				PccPlusInstallation installation = (PccPlusInstallation) serializer.Deserialize(XmlReader.Create(reader, settings));
+				installation.StoragePath(XMLFilePathName);
+				return installation;
 			}
 			catch (Exception ex)
 			{
@@ -172,7 +172,7 @@ namespace GalvoZa.PccPlus.Core
  
 		public PccTemplatePlugIn CreateDefaultTemplatePlugIn()
 		{
-			return (PccTemplatePlugIn) new PccDefaultFormProcessor();
+			return new PccDefaultFormProcessor();
 		}
 
         public PccPlusTemplate CreateTemplate(string aTemplateName)

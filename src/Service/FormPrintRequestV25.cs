@@ -110,21 +110,19 @@ namespace GalvoZa.PccPlus.Service {
 			char[] charSeperator = Encoding.ASCII.GetChars(fieldSeperator);
 			
 			if (aString.IndexOfAny(charSeperator) == -1) {
-				string[] trimmedRequestString =  aString.Split('\n');
-				requestPeices = RpmsString.CarrotPeices(trimmedRequestString[0].ToString().Trim());
+				string[] requestLines =  aString.Split('\n');
+				requestPeices = RpmsString.CarrotPeices(requestLines[0].Trim());
 				if (requestPeices.Length < 2) {
 					return false;
-				} m_mergeDataList = new MergeDataList();	
-				string headerPath = requestPeices[0]; 
-				string templatePath = requestPeices[1];		
-				m_template = Installation().CreateTemplate(templatePath);
-				m_template.HeaderName(headerPath);
+				}
+				m_template = Installation().CreateTemplate(requestPeices[1]);
+				m_template.HeaderName(requestPeices[0]);
 				StreamReader headerReader = new StreamReader(m_template.HeaderPath());
 				string headerFileLine1 = headerReader.ReadLine();
 				headerReader.Close();	
-				string[] trimmedHeaderFileLine1  =  RpmsString.CarrotPeices(headerFileLine1);
+				string[] headerKeys  =  RpmsString.CarrotPeices(headerFileLine1);
 				m_mergeDataList = new MergeDataList();
-				m_mergeDataList.AddAll(trimmedHeaderFileLine1, requestPeices);
+				m_mergeDataList.AddAll(headerKeys, requestPeices);
 			}  else {
 				m_mergeDataList = new MergeDataList();
 				String noCRRequestString = aString.Replace("\r\n", "");

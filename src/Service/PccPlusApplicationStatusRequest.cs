@@ -16,8 +16,7 @@ namespace GalvoZa.PccPlus.Service
 		{
 			try 
 			{
-				String aPingString = GenerateResponseString();
-				aConnection.SendResponse( aPingString );
+				aConnection.SendResponse( GenerateResponseString() );
 				return (int) PccPlusResponseCodes.Success;
 
 			} 

@@ -77,7 +77,7 @@ namespace GalvoZa.PccPlus.Service
 				}
 				else
 				{
-					result.Append(GalvoZa.PccPlus.Service.PccPlusProtocol.FIELD_DELIMITER);
+					result.Append(PccPlusProtocol.FIELD_DELIMITER);
 				}
 				result.Append( next );
 			}

@@ -54,9 +54,7 @@ namespace GalvoZa.PccPlus.Util
 			// false rather than throw.
 			try
 			{
-				int aPort = Port;
-				IPHostEntry hostEntry = HostEntry;
-				IPEndPoint anEndPoint = new IPEndPoint(Array.Find(hostEntry.AddressList, anAddress => anAddress.AddressFamily == AddressFamily.InterNetwork), aPort);
+				IPEndPoint anEndPoint = new IPEndPoint(Array.Find(HostEntry.AddressList, anAddress => anAddress.AddressFamily == AddressFamily.InterNetwork), Port);
 
 				// One-second limits keep a hung service from blocking the caller; a timeout throws
 				// and is reported as not alive.
